@@ -1,0 +1,7 @@
+namespace MzDataAccess
+{
+    public enum DatabaseTypes
+    {
+        DATABASE_TYPE_MYSQL
+    }
+}
