@@ -50,7 +50,7 @@ namespace MzDataAccessSqlServer
             if (server != null &&
                 server != string.Empty)
             {
-                builder.DataSource = server;
+                builder.DataSource = port > 0 ? server + "," + port : server;
             }
 
             builder.InitialCatalog = schema ?? string.Empty;

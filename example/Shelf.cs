@@ -1,0 +1,8 @@
+namespace Example
+{
+    public enum Shelf
+    {
+        Fiction,
+        Science
+    }
+}

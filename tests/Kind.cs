@@ -1,0 +1,9 @@
+namespace Tests
+{
+    public enum Kind
+    {
+        Guest,
+        Member,
+        Admin
+    }
+}
