@@ -2,6 +2,7 @@ namespace MzDataAccess
 {
     public enum DatabaseTypes
     {
-        DATABASE_TYPE_MYSQL
+        DATABASE_TYPE_MYSQL,
+        DATABASE_TYPE_SQLSERVER
     }
 }

@@ -305,6 +305,10 @@ namespace MzDataAccessSqlServer
                         orderSql = " ORDER BY " + orderByFilter.GetSqlStatement();
                     }
                 }
+                else if (initialRecord != -1 || numRecords != -1)
+                {
+                    orderSql = " OVER (ORDER BY Id)";
+                }
 
                 if (initialRecord != -1 || numRecords != -1)
                 {
@@ -331,13 +335,14 @@ namespace MzDataAccessSqlServer
                 if (initialRecord != -1 || numRecords != -1)
                 {
                     strCommand = "SELECT * FROM (" + strCommand + ") T WHERE ";
+                    initialRecord = Math.Max(initialRecord, 0);
                     if (initialRecord != -1)
                     {
                         strCommand += "RN > " + initialRecord.ToString();
                     }
                     if (numRecords != -1)
                     {
-                        strCommand += " AND RN < " + (initialRecord + numRecords).ToString();
+                        strCommand += " AND RN <= " + (initialRecord + numRecords).ToString();
                     }
                 }
 

@@ -34,7 +34,7 @@ namespace MzDataAccessSqlServer
 
         public override DatabaseTypes GetDatabaseType()
         {
-            return DatabaseTypes.DATABASE_TYPE_MYSQL;
+            return DatabaseTypes.DATABASE_TYPE_SQLSERVER;
         }
 
         private string BuildMySqlConnectionString(

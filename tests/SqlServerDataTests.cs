@@ -34,6 +34,7 @@ namespace Tests
         {
             SqlServerDatabase database = SqlServerDatabaseContext.Instance.Database;
             Assert.True(database.Init("sa", "pw", "127.0.0.1", "Test", "", Server.Port));
+            Assert.Equal(DatabaseTypes.DATABASE_TYPE_SQLSERVER, database.GetDatabaseType());
             Assert.Equal("Test", database.GetDatabaseSchemaName());
             Assert.Contains("Data Source=127.0.0.1," + Server.Port, database.GetDatabaseConnectionString());
         }
@@ -104,6 +105,10 @@ namespace Tests
                 new DataLikeFilter("Name", "R%"), new DataOrderByFilter("Age", true)).Select(pet => pet.Name));
             Assert.Equal(new[] { "O'Malley" }, pets.List(new DataWhereFilter("Name", "O'Malley")).Select(pet => pet.Name));
             Assert.Equal(new[] { "Rex", "Rocky" }, pets.List(null, null, new DataOrderByFilter("Name"), 1).Select(pet => pet.Name));
+            Assert.Equal(new[] { "O'Malley", "Rex" }, pets.List(null, null, new DataOrderByFilter("Name"), 0, 2).Select(pet => pet.Name));
+            Assert.Equal(new[] { "O'Malley", "Rex" },
+                pets.List(orderByFilter: new DataOrderByFilter("Name"), numRecords: 2).Select(pet => pet.Name));
+            Assert.Equal(new[] { "Rocky", "O'Malley" }, pets.List(null, null, null, 1, 2).Select(pet => pet.Name));
         }
 
         [Fact]
