@@ -95,7 +95,7 @@ namespace Stubs
                         Send(stream, reply.ToArray());
                     }
                 }
-                catch (Exception exception) when (exception is IOException || exception is EndOfStreamException)
+                catch (IOException)
                 {
                 }
             }
