@@ -35,7 +35,8 @@ namespace MzDataAccessSqlServer
                 // Write field and values.
                 string fieldString = "(";
                 string valueString = "(";
-                ObjectToDatabaseTableFieldMirror lastField = objectToDatabaseTableMirror.TableFieldList.Last();
+                ObjectToDatabaseTableFieldMirror lastField = objectToDatabaseTableMirror.TableFieldList.LastOrDefault(
+                    field => field.FieldName != "Id");
                 foreach (ObjectToDatabaseTableFieldMirror field in objectToDatabaseTableMirror.TableFieldList)
                 {
                     if (field.FieldName == "Id")
@@ -172,7 +173,8 @@ namespace MzDataAccessSqlServer
                 }
 
                 string fieldString = string.Empty;
-                ObjectToDatabaseTableFieldMirror lastField = objectToDatabaseTableMirror.TableFieldList.Last();
+                ObjectToDatabaseTableFieldMirror lastField = objectToDatabaseTableMirror.TableFieldList.LastOrDefault(
+                    field => field.FieldName.ToUpper() != "ID");
                 foreach (ObjectToDatabaseTableFieldMirror field in objectToDatabaseTableMirror.TableFieldList)
                 {
                     if (field.FieldName.ToUpper() == "ID" )

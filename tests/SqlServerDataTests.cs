@@ -21,7 +21,7 @@ namespace Tests
                 SqlServerDatabaseContext.Instance.Database.GetDatabaseConnectionString()))
             {
                 connection.Open();
-                foreach (string table in new[] { "Person", "Pet" })
+                foreach (string table in new[] { "Person", "Pet", "Tag" })
                 {
                     new SqlCommand("CREATE TABLE Test." + table + " (Id INT IDENTITY(1,1) PRIMARY KEY, Name NVARCHAR(50), " +
                         "Age INT, Active CHAR(1), Kind INT, Deleted CHAR(1) NOT NULL DEFAULT '0')", connection).ExecuteNonQuery();
@@ -55,6 +55,11 @@ namespace Tests
             Assert.Equal(id, People.Update(id, new Person { Name = "Ann's", Age = 31, Active = false, Kind = Kind.Guest }));
             Person person = People.Get(id);
             Assert.Equal(("Ann's", 31, false, Kind.Guest), (person.Name, person.Age, person.Active, person.Kind));
+
+            SqlServerData<Tag> tags = new SqlServerData<Tag>();
+            int tagId = tags.Create(new Tag { Name = "Red" });
+            Assert.Equal(tagId, tags.Update(tagId, new Tag { Name = "Blue" }));
+            Assert.Equal("Blue", tags.Get(tagId).Name);
         }
 
         [Fact]
