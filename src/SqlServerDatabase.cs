@@ -16,7 +16,7 @@ namespace MzDataAccessSqlServer
             string sid = "",
             int port = 0)
         {
-            string connectionString = BuildMySqlConnectionString(userName, password, server,
+            string connectionString = BuildSqlServerConnectionString(userName, password, server,
                 schema, port);
 
             using (SqlConnection connection = new SqlConnection(connectionString))
@@ -37,7 +37,7 @@ namespace MzDataAccessSqlServer
             return DatabaseTypes.DATABASE_TYPE_SQLSERVER;
         }
 
-        private string BuildMySqlConnectionString(
+        private string BuildSqlServerConnectionString(
             string username,
             string password,
             string server,
