@@ -349,7 +349,6 @@ namespace MzDataAccessSqlServer
                 }
 
                 SqlCommand command = new SqlCommand(strCommand, connection);
-                command.CommandText = strCommand;
 
                 SqlDataReader reader = command.ExecuteReader();
                 while (reader.Read())
