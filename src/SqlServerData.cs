@@ -72,8 +72,7 @@ namespace MzDataAccessSqlServer
                     " " + fieldString + " OUTPUT Inserted.Id VALUES " + valueString;
                 command.CommandText = strCommand;
 
-                int result = Convert.ToInt32(command.ExecuteScalar());
-                return result;
+                return Convert.ToInt32(command.ExecuteScalar());
             }
         }
 
@@ -97,8 +96,7 @@ namespace MzDataAccessSqlServer
                 string strCommand = "UPDATE " + tableName + " SET Deleted=" + deletedValue + " OUTPUT Inserted.Id WHERE ID=" + id.ToString();
                 command.CommandText = strCommand;
 
-                int result = Convert.ToInt32(command.ExecuteScalar());
-                return result;
+                return Convert.ToInt32(command.ExecuteScalar());
             }
         }
 
@@ -121,8 +119,7 @@ namespace MzDataAccessSqlServer
                 string strCommand = "UPDATE " + tableName + " SET Deleted = " + deletedValue + " OUTPUT Inserted.Id WHERE ID=" + id.ToString();
                 command.CommandText = strCommand;
 
-                int result = Convert.ToInt32(command.ExecuteScalar());
-                return result;
+                return Convert.ToInt32(command.ExecuteScalar());
             }
         }
 
@@ -202,8 +199,7 @@ namespace MzDataAccessSqlServer
                      " OUTPUT Inserted.Id WHERE Deleted=" + deletedValue + " AND ID=" + id.ToString();
                 command.CommandText = strCommand;
 
-                int result = Convert.ToInt32(command.ExecuteScalar());
-                return result;
+                return Convert.ToInt32(command.ExecuteScalar());
             }
         }
 
@@ -398,9 +394,8 @@ namespace MzDataAccessSqlServer
                                  " WHERE Deleted=" + deletedValue;
                 }
                 command.CommandText = strCommand;
-                object result = command.ExecuteScalar();
 
-                return Convert.ToInt32(result);
+                return Convert.ToInt32(command.ExecuteScalar());
             }
         }
 
